@@ -17,6 +17,7 @@ namespace WindowsFormsApplication1
             System.Net.WebResponse webResponse = webRequest.GetResponse();
             System.IO.StreamReader respStreamReader = new System.IO.StreamReader(webResponse.GetResponseStream());
             string strResult = respStreamReader.ReadToEnd();
+            webResponse.Close();
             string strOut = strResult.Replace("<br>", "");
             strOut = strOut.Replace("[Output]", "");
             string strCurrentDirectory = System.IO.Path.GetDirectoryName(Application.ExecutablePath);
