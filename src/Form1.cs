@@ -31,8 +31,10 @@ namespace WindowsFormsApplication1
                 throw new System.Net.WebException("Unexpected download address scheme: " + downloadUri.Scheme);
             }
 
-            System.Net.WebClient Client = new System.Net.WebClient();
-            Client.DownloadFile(downloadUri, strOutFile);
+            using (System.Net.WebClient Client = new System.Net.WebClient())
+            {
+                Client.DownloadFile(downloadUri, strOutFile);
+            }
 
             return strOutFile;
         }
