@@ -43,12 +43,12 @@ namespace WindowsFormsApplication1
         {
             string apikey = "XXXX-XXXX-XXXX-XXXX";
             string strOut = "verypdf.jpg";
-            string URL = "http://online.verypdf.com/api/?apikey=" + apikey + "&app=html2image&infile=http://www.verypdf.com&outfile=" + strOut;
+            string URL = "https://online.verypdf.com/api/?apikey=" + apikey + "&app=html2image&infile=http://www.verypdf.com&outfile=" + strOut;
             string strResultFile = ExecuteCloudAPI(URL, strOut);
             MessageBox.Show(strResultFile);
 
             strOut = "verypdf.pdf";
-            URL = "http://online.verypdf.com/api/?apikey=" + apikey + "&app=html2pdf&infile=http://www.verypdf.com&outfile=" + strOut;
+            URL = "https://online.verypdf.com/api/?apikey=" + apikey + "&app=html2pdf&infile=http://www.verypdf.com&outfile=" + strOut;
             strResultFile = ExecuteCloudAPI(URL, strOut);
             MessageBox.Show(strResultFile);
         }

@@ -2,9 +2,13 @@
 """Stand-in for the cloud conversion API, whose host can't be reached from here.
 It renders no web page: it draws the infile address as text on a white page and
 keeps it as a JPEG (app=html2image) or a PDF (app=html2pdf). It keeps no accounts.
-Start: python3 stubs/cloud_api.py [port] (8089 if none), then run the program
-with http_proxy=http://127.0.0.1:8089"""
+It answers a proxy's CONNECT with TLS, under a certificate of its own for the host
+that it makes Mono trust in the folder given, for XDG_CONFIG_HOME.
+Start: python3 stubs/cloud_api.py [port [folder]] (8089 and /tmp/cloud_api if none),
+then run the program with http_proxy=http://127.0.0.1:8089 XDG_CONFIG_HOME=folder"""
 import os
+import ssl
+import subprocess
 import sys
 import tempfile
 from http.server import BaseHTTPRequestHandler, HTTPServer
@@ -14,9 +18,29 @@ from PIL import Image, ImageDraw
 
 OUT = tempfile.mkdtemp()
 FORMATS = {"html2image": "JPEG", "html2pdf": "PDF"}
+TLS = {}
+
+
+def tls(host):  # a certificate of its own for host, made once and trusted by Mono
+    if host not in TLS:
+        key, cert = os.path.join(OUT, host + ".key"), os.path.join(OUT, host + ".crt")
+        subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", key, "-out", cert,
+                        "-subj", "/CN=" + host, "-addext", "subjectAltName=DNS:" + host], check=True, capture_output=True)
+        subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True,
+                       env=dict(os.environ, XDG_CONFIG_HOME=sys.argv[2] if len(sys.argv) > 2 else "/tmp/cloud_api"))
+        TLS[host] = ssl.SSLContext(ssl.PROTOCOL_TLS_SERVER)
+        TLS[host].load_cert_chain(cert, key)
+    return TLS[host]
 
 
 class Handler(BaseHTTPRequestHandler):
+    def do_CONNECT(self):
+        context = tls(self.path.split(":")[0])
+        self.send_response(200)
+        self.end_headers()
+        with context.wrap_socket(self.connection, server_side=True) as tunnel:
+            Handler(tunnel, self.client_address, self.server)
+
     def do_GET(self):
         url = urlsplit(self.path)
         if url.path.startswith("/out/"):
