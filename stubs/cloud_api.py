@@ -16,14 +16,14 @@ from urllib.parse import parse_qs, urlsplit
 
 from PIL import Image, ImageDraw
 
-OUT = tempfile.mkdtemp()
+OUT, KEYS = tempfile.mkdtemp(), tempfile.mkdtemp()  # files served under /out/, and the TLS keys kept apart
 FORMATS = {"html2image": "JPEG", "html2pdf": "PDF"}
 TLS = {}
 
 
 def tls(host):  # a certificate of its own for host, made once and trusted by Mono
     if host not in TLS:
-        key, cert = os.path.join(OUT, host + ".key"), os.path.join(OUT, host + ".crt")
+        key, cert = os.path.join(KEYS, host + ".key"), os.path.join(KEYS, host + ".crt")
         subprocess.run(["openssl", "req", "-x509", "-newkey", "rsa:2048", "-nodes", "-keyout", key, "-out", cert,
                         "-subj", "/CN=" + host, "-addext", "subjectAltName=DNS:" + host], check=True, capture_output=True)
         subprocess.run(["cert-sync", "--user", cert], check=True, capture_output=True,
